@@ -15,7 +15,7 @@ using System.Linq;
 namespace ModuLockHardware
 {
     [FriendlyName("ProLock")]
-    public class ProLockerMachine : IMachine
+    public class ProLockerMachine : IMachine, IAdjust, ICount, IIssue, IReturn
     {
         public void Initialize()
         {
