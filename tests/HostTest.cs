@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using ModuLockHost;
 using Xunit;
 
@@ -29,6 +31,14 @@ namespace ModuLockHardware.Tests
             var host = new Host(args);
             _hosts.Add(host);
             return host;
+        }
+
+        /// <summary>The doors the CA board was told to open since the last call, one list per open.</summary>
+        protected string Doors()
+        {
+            var doors = string.Join(" | ", Regex.Matches(Output.ToString(), "open doors ([0-9,]+)").Cast<Match>().Select(m => m.Groups[1].Value));
+            Output.GetStringBuilder().Clear();
+            return doors;
         }
 
         public virtual void Dispose()
