@@ -35,6 +35,7 @@ namespace ModuLockHardware.Tests
             Assert.Equal("True", host.Run("open 43-2"));
             Assert.Equal("2", host.Run("count"));
             Assert.Equal("False", host.Run("chooses 43-2"));
+            Assert.Equal("True", host.Run("adjust 43-2 5"));
             Assert.Equal("0,1,2,3,4,5,6,7,8,9,10,11 | 12,13,14,15,16,17,18,19,20,21,22,23 | 1", Doors());
         }
     }
@@ -58,6 +59,7 @@ namespace ModuLockHardware.Tests
             var host = Start("ProLock", "45", "45-5-2G3:2:4", "45-20");
             Assert.Equal("True", host.Run("return 45-5-2G3 2"));
             Assert.Equal("True", host.Run("return 45-20 3"));
+            Assert.Equal("True", host.Run("adjust 45-20 3"));
             Assert.Equal("4,5 | 19", Doors());
         }
 

@@ -65,6 +65,8 @@ namespace ModuLockHardware.Tests
             Assert.Equal("True", host.Run("openall"));
             Assert.Equal(new[] { "station 0x81 O row 0 col 1 ok", "station 0x81 C row 0 col 4 ok", "station 0x81 O row 1 col 0 ok" }, Opened(3));
             Assert.Equal("2", host.Run("count"));
+            Assert.Equal("True", host.Run("adjust 9-3 5"));
+            Assert.Equal("True", host.Run("chooses 9-3"));
             Assert.Equal("True", host.Run("reset"));
             Assert.Equal(new[] { Reset }, _controller.Frames(1));
         }
