@@ -108,7 +108,8 @@ namespace ModuLockHardware
                     // multiply by the number of smartLockers joined together 
                     // to get the total number of items in the smartLocker (CribBin ID)
                     // divide this total by the quantity per station to get the number of stations in the  smartlocker
-                    var stations_per_locker = locker_capacity / joinedLockers / station.EffectiveDefaultQty;
+                    // (at least one, since the current count standing in for capacity may fill less)
+                    var stations_per_locker = Math.Max(1, locker_capacity / joinedLockers / station.EffectiveDefaultQty);
                     /* Logic for the scenario keep taking but we have more than one locker/door for one ciprobin where 
                        the server wants to only open the door that it thinks is half empty. This will open all the
                        related doors COUNT with an IF for efficiency
@@ -142,10 +143,9 @@ namespace ModuLockHardware
 
                         locker += usedLockersNumber;
 
-                        // One door per full EffectiveDefaultQty taken, capped by the doors left
-                        // after the start; a take smaller than one door's quantity gives 0 and
-                        // opens nothing.
-                        repeat = quantity / station.EffectiveDefaultQty;
+                        // One door per EffectiveDefaultQty taken, a part door counting as a whole
+                        // one, capped by the doors left after the start.
+                        repeat = (quantity + station.EffectiveDefaultQty - 1) / station.EffectiveDefaultQty;
                         if (repeat > joinedLockers - usedLockersNumber) repeat = joinedLockers - usedLockersNumber;
                     }
                 }
@@ -211,13 +211,13 @@ namespace ModuLockHardware
                 if (emptyLockersNumber > joinedLockers) emptyLockersNumber = joinedLockers; //all used
 
                 locker += emptyLockersNumber;
-                locker -= (returnQuantity / station.EffectiveDefaultQty); //return to the first locker with available capacity
+                locker -= ((returnQuantity + station.EffectiveDefaultQty - 1) / station.EffectiveDefaultQty); //return to the first locker with available capacity
 
                 // Never step back past the bin's own first locker; integer division can overshoot.
                 if (locker < Int32.Parse(cribBinParts[1])) locker = Int32.Parse(cribBinParts[1]); //due division...
 
-                //how many open
-                repeat = returnQuantity;
+                //how many open: the door-loads returned, a part load counting as a whole one
+                repeat = (returnQuantity + station.EffectiveDefaultQty - 1) / station.EffectiveDefaultQty;
                 if (repeat > emptyLockersNumber) repeat = emptyLockersNumber;
             }            
             return (repeat > 0) && OpenLockers(repeat, locker); //open repeat times

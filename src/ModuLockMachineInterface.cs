@@ -279,6 +279,7 @@ namespace ModuLockHardware
                     {
                         MachineManager.GlobalManager.OnMachineError(ATRMessage.Error_communicating_with_ModuLock_Hardware_No_transaction_booked,
                             ATRMessage.Serial_Port_Timeout_Error_Check_cableswires_for_connectivitiy, ex);
+                        _port.Close();
                         return false;
                     }
 
@@ -299,6 +300,7 @@ namespace ModuLockHardware
                             {//in case of bug                               
                                 MachineManager.GlobalManager.OnMachineError(ATRMessage.Error_communicating_with_ModuLock_Hardware_No_transaction_booked_1,
                                     ATRMessage.Serial_Port_Timeout_Error_Check_cableswires_for_connectivitiy, ex);
+                                _port.Close();
                                 return false;
                             }
                           
@@ -319,8 +321,9 @@ namespace ModuLockHardware
                                 ResetControllerBoard();
                             }
 
-                            if (success) break;
+                            break; //the first answer decides, and a reset after an open has closed the port
                         }
+                        Thread.Sleep(1); //give the answer time to arrive before the next poll
                     }
 
                     // An empty response throws here, and the catch counts it as a failed attempt.

@@ -97,10 +97,10 @@ namespace ModuLockHardware
                     if (bin != null)
                     {
                         itemsPerLocker = bin.EffectiveDefaultQty;
-                        // Integer division, so a quantity below the bin's default quantity opens
-                        // no lockers; when the bin record is missing, one group is opened whatever
-                        // the quantity.
-                        actualNumberToOpen = quantity/itemsPerLocker;
+                        // One group per default quantity, a part quantity counting as a whole
+                        // group; when the bin record is missing, one group is opened whatever the
+                        // quantity.
+                        actualNumberToOpen = (quantity + itemsPerLocker - 1)/itemsPerLocker;
                     }
 
                     // Lockers in a group are counted from the far end: with Joined 2, Grouped 3, 2
@@ -129,9 +129,9 @@ namespace ModuLockHardware
         /// <returns>True if the user is able to choose quantity, FALSE otherwise</returns>
         public bool UserChoosesIssueQuantity(string cribBin)
         {
-            // A bin name without a 'g' or 'G' lets the user choose the quantity; grouped bins
-            // allow it only when SmartLockers is on.
-            if (!cribBin.Contains('g') && !cribBin.Contains('G') || _settings.SmartLockers) return true; //for ProLockers only
+            // A bin name with a 'g' or 'G' lets the user choose the quantity; other bins allow it
+            // only when SmartLockers is on.
+            if (cribBin.Contains('g') || cribBin.Contains('G') || _settings.SmartLockers) return true; //for ProLockers only
 
             return false;
         }
@@ -162,8 +162,10 @@ namespace ModuLockHardware
                 }
 
                 // A return goes to the empty slots just behind the ones still full, found by
-                // subtracting both the stock on hand and the returned groups from Grouped.
-                holder += specifics.Joined * (specifics.Grouped - currentQty - quantity/itemsPerLocker);
+                // subtracting both the stock on hand and the returned groups from Grouped, and
+                // opens one group for each returned group, a part quantity counting as a whole.
+                actualNumberToOpen = (quantity + itemsPerLocker - 1)/itemsPerLocker;
+                holder += specifics.Joined * (specifics.Grouped - currentQty - actualNumberToOpen);
             }
 
             actualNumberToOpen *= specifics.Joined;

@@ -48,28 +48,31 @@ namespace ModuLockHardware.Tests
             var host = Start("ProLock", "44", "44-5-2G3:2:4", "44-20");
             Assert.Equal("True", host.Run("issue 44-5-2G3 0 0"));
             Assert.Equal("True", host.Run("issue 44-5-2G3 2 4"));
+            Assert.Equal("True", host.Run("issue 44-5-2G3 1 4"));
             Assert.Equal("True", host.Run("issue 44-40-G2 5 0"));
             Assert.Equal("True", host.Run("open 44-20"));
-            Assert.Equal("4,5,6,7,8,9 | 6,7 | 41 | 19", Doors());
+            Assert.Equal("4,5,6,7,8,9 | 6,7 | 6,7 | 41 | 19", Doors());
         }
 
         [Fact]
         public void ReturnOpensTheSlotsBehindTheFullOnes()
         {
-            var host = Start("ProLock", "45", "45-5-2G3:2:4", "45-20");
+            var host = Start("ProLock", "45", "45-5-2G3:2:4", "45-11-2G3:2:2", "45-20");
             Assert.Equal("True", host.Run("return 45-5-2G3 2"));
+            Assert.Equal("True", host.Run("return 45-11-2G3 4"));
+            Assert.Equal("True", host.Run("return 45-11-2G3 1"));
             Assert.Equal("True", host.Run("return 45-20 3"));
             Assert.Equal("True", host.Run("adjust 45-20 3"));
-            Assert.Equal("4,5 | 19", Doors());
+            Assert.Equal("4,5 | 10,11,12,13 | 12,13 | 19", Doors());
         }
 
         [Fact]
-        public void UserChoosesQuantityForUngroupedBinsOrWithSmartLockers()
+        public void UserChoosesQuantityForGroupedBinsOrWithSmartLockers()
         {
             var host = Start("ProLock", "46", "46-1", "46-5-G3");
-            Assert.Equal("True", host.Run("chooses 46-1"));
-            Assert.Equal("False", host.Run("chooses 46-5-G3"));
-            Assert.Equal("True", Start("ProLock", "47", "SmartLockers=True", "47-5-G3").Run("chooses 47-5-G3"));
+            Assert.Equal("False", host.Run("chooses 46-1"));
+            Assert.Equal("True", host.Run("chooses 46-5-G3"));
+            Assert.Equal("True", Start("ProLock", "47", "SmartLockers=True", "47-1").Run("chooses 47-1"));
         }
 
         [Fact]

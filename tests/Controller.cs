@@ -15,11 +15,12 @@ namespace ModuLockHardware.Tests
         private readonly List<string> _frames = new List<string>();
         private readonly ManualResetEventSlim _ready = new ManualResetEventSlim();
 
-        public Controller(bool silent = false)
+        /// <param name="options">the stand-in's options: --silent, --nak, --late</param>
+        public Controller(string options = "")
         {
             Link = Path.Combine(Path.GetTempPath(), "modulock-" + Guid.NewGuid().ToString("N"));
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "ModuLockController", "controller.py");
-            _process = new Process { StartInfo = new ProcessStartInfo("python3", string.Format("\"{0}\" \"{1}\"{2}", script, Link, silent ? " --silent" : ""))
+            _process = new Process { StartInfo = new ProcessStartInfo("python3", string.Format("\"{0}\" \"{1}\" {2}", script, Link, options))
                 { UseShellExecute = false, RedirectStandardOutput = true } };
             _process.OutputDataReceived += (sender, e) =>
             {

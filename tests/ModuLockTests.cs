@@ -38,12 +38,14 @@ namespace ModuLockHardware.Tests
             Assert.Equal(new[] { "station 0x81 C row 0 col 4 ok", "station 0x81 O row 1 col 0 ok", "station 0x81 C row 1 col 0 ok" }, Opened(3));
             Assert.Equal("True", host.Run("issue 6-10-3 20 30"));
             Assert.Equal(new[] { "station 0x81 C row 0 col 4 ok", "station 0x81 O row 1 col 0 ok" }, Opened(2));
-            Assert.Equal("False", host.Run("issue 6-10-3 7 25"));
-            Assert.Empty(_controller.Frames());
+            Assert.Equal("True", host.Run("issue 6-10-3 7 25"));
+            Assert.Equal(new[] { "station 0x81 O row 1 col 0 ok" }, Opened(1));
 
-            var smart = StartModuLock("7", "SmartLockers=True", "7-10-3:10:30:30");
+            var smart = StartModuLock("7", "SmartLockers=True", "7-10-3:10:30:30", "7-20-3:10:25");
             Assert.Equal("True", smart.Run("issue 7-10-3 7 25"));
             Assert.Equal(new[] { "station 0x81 O row 1 col 0 ok" }, Opened(1));
+            Assert.Equal("True", smart.Run("issue 7-20-3 7 25"));
+            Assert.Equal(new[] { "station 0x81 O row 2 col 0 ok" }, Opened(1));
         }
 
         [Fact]
@@ -51,7 +53,9 @@ namespace ModuLockHardware.Tests
         {
             var host = StartModuLock("8", "8-10-3:10:10", "8-20-3:10:30");
             Assert.Equal("True", host.Run("return 8-10-3 10"));
-            Assert.Equal(new[] { "station 0x81 O row 1 col 0 ok", "station 0x81 C row 1 col 0 ok" }, Opened(2));
+            Assert.Equal(new[] { "station 0x81 O row 1 col 0 ok" }, Opened(1));
+            Assert.Equal("True", host.Run("return 8-10-3 15"));
+            Assert.Equal(new[] { "station 0x81 C row 0 col 4 ok", "station 0x81 O row 1 col 0 ok" }, Opened(2));
             Assert.Equal("False", host.Run("return 8-20-3 10"));
             Assert.Empty(_controller.Frames());
         }
@@ -88,7 +92,7 @@ namespace ModuLockHardware.Tests
             var host = StartModuLock("11", "11-14");
             Assert.Equal("error: " + string.Format(ATRMessage.Invalid_bin_identifier_0_Bin_id_should_be_in_the_format_CribLocker, "1114"), host.Run("issue 1114 1 1"));
 
-            using (var silent = new Controller(silent: true))
+            using (var silent = new Controller("--silent"))
             {
                 var unanswered = Start("ModuLock", "12", "ComPort=" + silent.Link, "WriteTry=2", "12-14");
                 Assert.Equal("False", unanswered.Run("issue 12-14 1 1"));
@@ -101,6 +105,22 @@ namespace ModuLockHardware.Tests
 
             var debug = Start("ModuLock", "14", "ComPort=DEBUG", "14-14");
             Assert.Equal("True", debug.Run("issue 14-14 1 1"));
+        }
+
+        [Fact]
+        public void ALateAnswerIsWaitedForAndANakEndsTheTries()
+        {
+            using (var late = new Controller("--late"))
+            {
+                Assert.Equal("True", Start("ModuLock", "15", "ComPort=" + late.Link, "LockBurst=0", "15-14").Run("issue 15-14 1 1"));
+                Assert.Equal(new[] { "station 0x81 C row 1 col 1 ok", Reset }, late.Frames(2));
+            }
+
+            using (var nak = new Controller("--nak"))
+            {
+                Assert.Equal("False", Start("ModuLock", "16", "ComPort=" + nak.Link, "LockBurst=0", "16-14").Run("issue 16-14 1 1"));
+                Assert.Equal(new[] { "station 0x81 C row 1 col 1 ok", Reset }, nak.Frames(2));
+            }
         }
 
         public override void Dispose()

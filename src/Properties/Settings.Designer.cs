@@ -56,8 +56,8 @@ namespace ModuLockHardware.Properties
 
             if (machineType == typeof (ProLockerMachine) || machineType == typeof (MultiStoreElectronicLockMachine))
             {
-                set.CABoard = true;
                 set.Properties["LockBurst"].DefaultValue = 1000;
+                set.CABoard = true;
             }
 
             return set;

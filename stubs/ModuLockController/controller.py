@@ -1,13 +1,15 @@
 #!/usr/bin/env python3
 """Stand-in for a ModuLock controller (a device): a pseudo-terminal linked at LINK that reads the
 plug-in's 10-byte frames, prints each one decoded and answers ACK when the frame is well formed
-(start 0x02, end 0x03, both checksum bytes right) and NAK otherwise; --silent answers nothing.
+(start 0x02, end 0x03, both checksum bytes right) and NAK otherwise; --silent answers nothing,
+--nak answers NAK to every frame, --late answers each frame 0.3 s after it came.
 
-usage: controller.py LINK [--silent]
+usage: controller.py LINK [--silent | --nak] [--late]
 """
 import os
 import pty
 import sys
+import time
 import tty
 
 ACK, NAK = b"\x06", b"\x15"
@@ -30,6 +32,8 @@ def decode(frame):
 def main():
     link = sys.argv[1]
     silent = "--silent" in sys.argv[2:]
+    nak = "--nak" in sys.argv[2:]
+    late = "--late" in sys.argv[2:]
     master, slave = pty.openpty()
     tty.setraw(slave)
     if os.path.lexists(link):
@@ -47,8 +51,10 @@ def main():
                 frame, pending = pending[:10], pending[10:]
                 text, good = decode(frame)
                 print(text, flush=True)
+                if late:
+                    time.sleep(0.3)
                 if not silent:
-                    os.write(master, ACK if good else NAK)
+                    os.write(master, ACK if good and not nak else NAK)
     finally:
         os.remove(link)
 
