@@ -8,6 +8,7 @@ using ValviVik.ATR.Data;
 using ValviVik.ATR.Hardware;
 using ValviVik.ATR.MachineManagement;
 using ValviVik.ATR.MachineManagement.Hardware;
+using ValviVik.ATR.MachineManagement.MachineSpecificBL;
 using ValviVik.ATR.BusinessObjects;
 using QueryStatus = ValviVik.ATR.MachineManagement.QueryStatus;
 using System.Linq;
@@ -54,7 +55,7 @@ namespace ModuLockHardware
         {
             // Must match the value GetCribType returns for this machine type in the settings
             // class.
-            get { return 13; }
+            get { return (int)CribTypeModel.ProLock; }
         }
 
         public ProLockerMachine()

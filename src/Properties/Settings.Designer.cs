@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Linq;
 using ValviVik.ATR.Hardware;
 using ValviVik.ATR.MachineManagement;
+using ValviVik.ATR.MachineManagement.MachineSpecificBL;
 
 namespace ModuLockHardware.Properties
 {
@@ -133,9 +134,9 @@ namespace ModuLockHardware.Properties
 
         public int? GetCribType()
         {
-            if (_machineType == typeof(ModuLockMachine)) return 14;
-            if (_machineType == typeof(MultiStoreElectronicLockMachine)) return 19;
-            if (_machineType == typeof(ProLockerMachine)) return 13;
+            if (_machineType == typeof(ModuLockMachine)) return (int)CribTypeModel.ModuLock;
+            if (_machineType == typeof(MultiStoreElectronicLockMachine)) return (int)CribTypeModel.MultiStoreEl;
+            if (_machineType == typeof(ProLockerMachine)) return (int)CribTypeModel.ProLock;
             return null;
         }
 
