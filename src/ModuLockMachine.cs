@@ -50,7 +50,7 @@ namespace ModuLockHardware
             get { return (int)CribTypeModel.ModuLock; }
         }
 
-        #region ICount Members
+        #region IDisposable Members
 
         public void Dispose()
         {

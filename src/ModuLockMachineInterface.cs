@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using csla = CommonResources;
 using CommonResources;
 using System.IO.Ports;
 using System.Text;
@@ -84,7 +83,7 @@ namespace ModuLockHardware
 
         
 
-        #region ICount Members
+        #region IDisposable Members
 
         public void Dispose()
         {
@@ -170,7 +169,7 @@ namespace ModuLockHardware
             int lockerOrdinal = 0;
             string[] binInfo = cribBin.Split('-');
             if (binInfo.Length < 2)
-                throw new Exception(string.Format(csla.ATRMessage.Invalid_bin_identifier_0_Bin_id_should_be_in_the_format_CribLocker, cribBin));
+                throw new Exception(string.Format(ATRMessage.Invalid_bin_identifier_0_Bin_id_should_be_in_the_format_CribLocker, cribBin));
             string binPart = binInfo[1].Trim();
 
             // Letter prefixes count 8 lockers per letter from 'A': "B3" is 1*8+3 = 11.
