@@ -94,15 +94,14 @@ namespace ModuLockHardware
                 else
                 {
                     var station = WORMapperBusinessBase<STATION>.Get(cribBin);
-                    var currentPhysicalBinQuantity = currentBinQty;
                     // Each door holds EffectiveDefaultQty items, so integer division gives full
                     // doors now and the door reached after the take. Example: qty 10 per door, 25
                     // in bin, taking 7 gives current 2 and next (18/10)+1 = 2.
-                    var currentLockerQuantity = currentPhysicalBinQuantity/station.EffectiveDefaultQty;
-                    var nextLockerQuantity = (currentPhysicalBinQuantity - quantity)/station.EffectiveDefaultQty + 1;
+                    var currentLockerQuantity = currentBinQty/station.EffectiveDefaultQty;
+                    var nextLockerQuantity = (currentBinQty - quantity)/station.EffectiveDefaultQty + 1;
 
                     // Without a configured capacity, the current count stands in for capacity.
-                    var locker_capacity = !station.BinCapacity.HasValue ? currentPhysicalBinQuantity /* Number of items in bin */ : station.BinCapacity.Value;
+                    var locker_capacity = !station.BinCapacity.HasValue ? currentBinQty /* Number of items in bin */ : station.BinCapacity.Value;
 
                     // locker capacity is the total number of items in the locker
                     // multiply by the number of smartLockers joined together 

@@ -32,9 +32,7 @@ namespace ModuLockHardware
             // Crib must be set before this call, because the settings are looked up per crib under
             // the ModuLockMachine type.
             _settings = Settings.Default.GetCribSettings(Crib, typeof(ModuLockMachine)) as Settings;
-            var port = _settings.ComPort;
-            var rate = _settings.BaudRate;
-            _board = new CABoardMultiOpen(port, rate);   
+            _board = new CABoardMultiOpen(_settings.ComPort, _settings.BaudRate);
         }
 
         public HardwareStatus QueryStatus(string cribBin)
