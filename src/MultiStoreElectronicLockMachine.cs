@@ -46,7 +46,7 @@ namespace ModuLockHardware
             addresses.Sort();//ascending sort
 
             
-            //grouping logic goes here
+            //grouping logic: the doors on one line open together
             //d1
             //d2
             //d3 d4
